@@ -62,14 +62,15 @@ namespace 유가표시기
 
         private void MySerialReceived(object s, EventArgs e)
         {
-            // This runs on the port's own thread. Whatever is buffered is copied to the start of
-            // rx and the flag is raised; the waiting loops act on the data copied here.
-            Int32 cnt = serial1.BytesToRead;
+            // This runs on the port's own thread. A reply can arrive in several pieces, so each
+            // piece is added after the last one, as far as rx has room, and the flag is raised
+            // once the bytes so far end in CR LF; the waiting loops act on the data copied here.
+            Int32 cnt = Math.Min(serial1.BytesToRead, rx.Length - rxs);
             if (cnt > 0)
             {
-                serial1.Read(rx, 0, cnt);
-                rxs = cnt;
-                rxf1 = true;
+                serial1.Read(rx, rxs, cnt);
+                rxs += cnt;
+                if (rxs >= 2 && rx[rxs - 2] == 0x0d && rx[rxs - 1] == 0x0a) rxf1 = true;
             }
         }
 
@@ -90,11 +91,11 @@ namespace 유가표시기
                 }
                 sb[7] = (byte)(tsum / 0x100);
                 sb[8] = (byte)(tsum % 0x100);
-                // Both resets come before Write. The flag then only reports data that arrives
-                // after this request, and zeroing the first three bytes keeps an earlier reply
-                // still in rx from passing the header check.
+                // The resets come before Write. The flag then only reports data that arrives
+                // after this request, the reply is gathered from the start of rx, and zeroing the
+                // first three bytes keeps an earlier reply still in rx from passing the header check.
                 rxf1 = false;
-                rx[0] = 0; rx[1] = 0; rx[2] = 0;
+                rx[0] = 0; rx[1] = 0; rx[2] = 0; rxs = 0;
                 serial1.Write(sb, 0, 11);
                 this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(delegate {
                     wait.Visibility = Visibility.Visible;
@@ -217,6 +218,7 @@ namespace 유가표시기
                     serial1.DataBits = 8;
                     serial1.StopBits = StopBits.One;
                     serial1.Parity = Parity.None;
+                    serial1.DataReceived -= new SerialDataReceivedEventHandler(MySerialReceived);
                     serial1.DataReceived += new SerialDataReceivedEventHandler(MySerialReceived);
                     serial1.Open();
                     button1.Content = "닫기";
@@ -233,15 +235,16 @@ namespace 유가표시기
                     ssf.IsEnabled = false;
                 }
             }
-            catch (Exception)
+            catch (Exception er)
             {
-                // Any failure while opening or closing leaves the window in the closed state, with
-                // port choice enabled and the tabs disabled.
+                // Any failure while opening or closing is shown and leaves the window in the closed
+                // state, with port choice enabled and the tabs disabled.
                 if (serial1.IsOpen) { serial1.Close(); }
                 button1.Content = "열기";
                 combo1.IsEnabled = true;
                 조회버튼.IsEnabled = true;
                 ssf.IsEnabled = false;
+                MessageBox.Show("에러 발생.\r\n" + er.Message);
             }
         }
 
@@ -318,7 +321,7 @@ namespace 유가표시기
                 sb[7] = (byte)(tsum / 0x100);
                 sb[8] = (byte)(tsum % 0x100);
                 rxf1 = false;
-                rx[0] = 0; rx[1] = 0; rx[2] = 0;
+                rx[0] = 0; rx[1] = 0; rx[2] = 0; rxs = 0;
                 serial1.Write(sb, 0, 11);
                 this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(delegate ()
                 {
@@ -382,7 +385,7 @@ namespace 유가표시기
                 sb[7] = (byte)(tsum / 0x100);
                 sb[8] = (byte)(tsum % 0x100);
                 rxf1 = false;
-                rx[0] = 0; rx[1] = 0; rx[2] = 0;
+                rx[0] = 0; rx[1] = 0; rx[2] = 0; rxs = 0;
                 serial1.Write(sb, 0, 11);
                 this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(delegate ()
                 {
@@ -519,7 +522,7 @@ namespace 유가표시기
                     send[a, 7] = (byte)(tsum / 0x100);
                     send[a, 8] = (byte)(tsum % 0x100);
                     rxf1 = false;
-                    rx[0] = 0; rx[1] = 0; rx[2] = 0;
+                    rx[0] = 0; rx[1] = 0; rx[2] = 0; rxs = 0;
                     for (int i = 0; i < 11; i++)
                     {
                         // Write takes a one-dimensional array, so each row is copied into one
@@ -594,7 +597,7 @@ namespace 유가표시기
                 sb[7] = (byte)(tsum / 0x100);
                 sb[8] = (byte)(tsum % 0x100);
                 rxf1 = false;
-                rx[0] = 0; rx[1] = 0; rx[2] = 0;
+                rx[0] = 0; rx[1] = 0; rx[2] = 0; rxs = 0;
                 serial1.Write(sb, 0, 11);
                 this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(delegate ()
                 {
@@ -648,43 +651,51 @@ namespace 유가표시기
         private void 자동밝기_버튼(object sender, RoutedEventArgs e)
         {
             // Each exchange blocks while it polls for the reply, so it runs on its own thread to
-            // keep the window responsive.
+            // keep the window responsive. The tabs are disabled before the thread starts, so a
+            // second click cannot start an exchange that shares rx and the flag with this one.
+            ssf.IsEnabled = false;
             Thread th1 = new Thread(자동밝기정보전송);
             th1.Start();
         }
 
         private void 서브카드수_버튼(object sender, RoutedEventArgs e)
         {
+            ssf.IsEnabled = false;
             Thread th = new Thread(메인서브카드수전송);
             th.Start();
         }
 
         private void 조도읽기_버튼(object sender, RoutedEventArgs e)
         {
+            ssf.IsEnabled = false;
             Thread th = new Thread(조도읽기);
             th.Start();
         }
 
         private void 상품명_버튼(object sender, RoutedEventArgs e)
         {
+            ssf.IsEnabled = false;
             Thread th = new Thread(() => 서브전송(0));
             th.Start();
         }
 
         private void 상품명글꼴_버튼(object sender, RoutedEventArgs e)
         {
+            ssf.IsEnabled = false;
             Thread th = new Thread(() => 서브전송(1));
             th.Start();
         }
 
         private void 상품명색상_버튼(object sender, RoutedEventArgs e)
         {
+            ssf.IsEnabled = false;
             Thread th = new Thread(() => 서브전송(2));
             th.Start();
         }
 
         private void 밝기_버튼(object sender, RoutedEventArgs e)
         {
+            ssf.IsEnabled = false;
             Thread th = new Thread(() => 서브전송(5));
             th.Start();
         }
@@ -712,12 +723,14 @@ namespace 유가표시기
 
         private void 가격글꼴_버튼(object sender, RoutedEventArgs e)
         {
+            ssf.IsEnabled = false;
             Thread th = new Thread(() => 서브전송(3));
             th.Start();
         }
 
         private void 가격색상_버튼(object sender, RoutedEventArgs e)
         {
+            ssf.IsEnabled = false;
             Thread th = new Thread(() => 서브전송(4));
             th.Start();
         }

@@ -27,7 +27,7 @@ namespace 표시기보드
                 byte[] rq = rx.GetRange(rx.Count - 11, 11).ToArray();
                 rx.Clear();
                 byte[] sb = 응답(rq, lux);
-                // 프로그램의 MySerialReceived는 포트를 한 번 읽은 것을 rx에 복사하므로 응답은 한 번에 씁니다.
+                // 응답 11바이트를 한 번에 씁니다.
                 serial1.Write(sb, 0, 11);
             }
         }
