@@ -136,18 +136,18 @@ namespace 유가표시기
                     }
                     int cnt2 = rx[3] - 0x30;
                     // The reply length depends on the entry count n in rx[3]. There are 4 header
-                    // bytes, 5 bytes per entry, 2 checksum bytes, then CR LF, so rrrr = 5n+7 is
+                    // bytes, 5 bytes per entry, 2 checksum bytes, then CR LF, so lfIndex = 5n+7 is
                     // the index of LF. For n = 2 the entries fill rx[4..13], the checksum
                     // rx[14..15], CR rx[16] and LF rx[17].
-                    int rrrr = (((rx[3] - 0x30) * 5) + 7);
-                    if (rx[rrrr - 1] != 0x0d || rx[rrrr ] != 0x0a)
+                    int lfIndex = (((rx[3] - 0x30) * 5) + 7);
+                    if (rx[lfIndex - 1] != 0x0d || rx[lfIndex ] != 0x0a)
                         throw new Exception("비정상적인 데이터를 수신함.(줄바꿈 부분)" + "\r\n");
                     tsum = 0;
                     // The checksum covers every byte before it, header and entries together, which
                     // is bytes 0..13 when n = 2.
-                    for (int i = 0; i < (rrrr - 3); i++)
+                    for (int i = 0; i < (lfIndex - 3); i++)
                         tsum += rx[i];
-                    if (tsum != rx[rrrr - 3] *0x100 + rx[rrrr - 2])
+                    if (tsum != rx[lfIndex - 3] *0x100 + rx[lfIndex - 2])
                         throw new Exception("비정상적인 데이터를 수신함.(체크섬)" + "\r\n");
                     yc = cnt2;
                     this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(delegate ()
@@ -273,46 +273,46 @@ namespace 유가표시기
         /// </summary>
         void 서브전송(byte index) {
             try {
-                int num1 = -1; 
-                int num2 = -1;
+                int cardIndex = -1; 
+                int valueIndex = -1;
                 byte add = 0;
                 // This runs on a worker thread, so the controls are read through the dispatcher. A
                 // value stays -1 when no item is chosen.
                 this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(delegate ()
                 {
-                    num1 = combo4.SelectedIndex;
+                    cardIndex = combo4.SelectedIndex;
                     switch (index) {
                         case 0:
-                            num2 = combo5.SelectedIndex;
+                            valueIndex = combo5.SelectedIndex;
                             break;
                         case 1:
-                            num2 = combo6.SelectedIndex;
+                            valueIndex = combo6.SelectedIndex;
                             break;
                         case 2:
-                            num2 = combo7.SelectedIndex;
+                            valueIndex = combo7.SelectedIndex;
                             // The colour and brightness lists start at "1" while the font lists
                             // start at "0", so add keeps the sent digit equal to the item shown.
                             add = 1;
                             break;
                         case 3:
-                            num2 = combo8.SelectedIndex;
+                            valueIndex = combo8.SelectedIndex;
                             break;
                         case 4:
-                            num2 = combo9.SelectedIndex;
+                            valueIndex = combo9.SelectedIndex;
                             add = 1;
                             break;
                         case 5:
-                            num2 = combo10.SelectedIndex;
+                            valueIndex = combo10.SelectedIndex;
                             add = 1;
                             break;
                     }
                 }));
-                if (num1 < 0) { throw new Exception("서브카드 번호를 지정해주세요.\r\n"); }
-                if (num2 < 0) { throw new Exception("적용할 값을 선택해주세요.\r\n"); }
+                if (cardIndex < 0) { throw new Exception("서브카드 번호를 지정해주세요.\r\n"); }
+                if (valueIndex < 0) { throw new Exception("적용할 값을 선택해주세요.\r\n"); }
                 // The first byte addresses the card: 0x30 is the main card and sub-card numbers
                 // start at 0x31. For sub-card 3 set to brightness 5 (combo4 index 2, combo10 index
                 // 4) the data bytes are '3','F','W','0','0','0','5'.
-                byte[] sb = { (byte)(0x31 + num1), (byte)(index + 0x41), 0x57, 0x30, 0x30, 0x30, (byte)(num2 + 0x30 + add), 0, 0, 0x0d, 0x0a };
+                byte[] sb = { (byte)(0x31 + cardIndex), (byte)(index + 0x41), 0x57, 0x30, 0x30, 0x30, (byte)(valueIndex + 0x30 + add), 0, 0, 0x0d, 0x0a };
                 UInt16 tsum = 0;
                 for (int i = 0; i < 7; i++)
                 {
@@ -444,33 +444,33 @@ namespace 유가표시기
             {
                 // 9 marks that neither radio button is checked. 0 turns automatic brightness on
                 // and 1 turns it off, and that digit is added to the mode frame.
-                byte tr = 9;
+                byte mode = 9;
                 int min=-1;
                 int max = -1;
-                int DimmingValue = -1;
-                int DimmingLevel = -1;
+                int minBrightness = -1;
+                int maxBrightness = -1;
                 this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(delegate ()
                 {
                     if (radio1.IsChecked == true) {
-                        tr = 0;
+                        mode = 0;
                         if(box2.Text!="") min = Convert.ToInt16(box2.Text);
                         if (box3.Text != "") max = Convert.ToInt16(box3.Text);
-                        DimmingValue = combo2.SelectedIndex;
-                        DimmingLevel = combo3.SelectedIndex;
+                        minBrightness = combo2.SelectedIndex;
+                        maxBrightness = combo3.SelectedIndex;
                     }
                     else if (radio2.IsChecked == true) {
-                        tr = 1;
+                        mode = 1;
                     }
-                    else tr = 9;
+                    else mode = 9;
                 }));
-                if (tr == 9) { throw new Exception("자동밝기 사용 여부를 체크해주세요.\r\n"); }
-                if (tr == 0) {
+                if (mode == 9) { throw new Exception("자동밝기 사용 여부를 체크해주세요.\r\n"); }
+                if (mode == 0) {
                     // min may be 0 but max must be at least 1. Both must fit the four digits of
                     // their frames.
                     if ((min < 0)||(min>9999)) { throw new Exception("최소측정 값을 확인해주세요.\r\n"); }
                     if ((max < 1) || (max > 9999)) { throw new Exception("최대측정 값을 확인해주세요.\r\n"); }
-                    if ((DimmingValue) == -1) { throw new Exception("최소출력 밝기를 선택해주세요.\r\n"); }
-                    if ((DimmingLevel) == -1) { throw new Exception("최대출력 밝기를 선택해주세요.\r\n"); }
+                    if (minBrightness == -1) { throw new Exception("최소출력 밝기를 선택해주세요.\r\n"); }
+                    if (maxBrightness == -1) { throw new Exception("최대출력 밝기를 선택해주세요.\r\n"); }
                 }
                 // With automatic brightness off only the mode frame (command 0x42) is sent. When
                 // it is on, four more follow: minimum lux 0x43, maximum lux 0x44, minimum
@@ -484,8 +484,8 @@ namespace 유가표시기
                     }
                 }
                 send[0, 1] = 0x42;
-                send[0, 6] += tr;
-                if (tr == 0) { 
+                send[0, 6] += mode;
+                if (mode == 0) { 
                     txcnt = 5;
                     send[1, 1] = 0x43;
                     // The lux value is split into four ASCII digits in bytes 3..6, so 250 is sent
@@ -501,10 +501,10 @@ namespace 유가표시기
                     send[2, 6] += (byte)((max) % 0xa);
                     send[3, 1] = 0x45;
                     // The list index plus one is the digit shown in the list, 1 to 9.
-                    send[3, 6] += (byte)(DimmingValue+1);
+                    send[3, 6] += (byte)(minBrightness+1);
 
                     send[4, 1] = 0x46;
-                    send[4, 6] += (byte)(DimmingLevel+1);
+                    send[4, 6] += (byte)(maxBrightness+1);
                 }
                 this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(delegate ()
                 {
@@ -580,15 +580,15 @@ namespace 유가표시기
         {
             try
             {
-                short v1 = 0;
+                short count = 0;
                 this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(delegate ()
                 {
-                    if (box1.Text != "") v1 = Convert.ToInt16(box1.Text);
+                    if (box1.Text != "") count = Convert.ToInt16(box1.Text);
                 }));
                 // The count is sent as one ASCII digit, so only 1 to 9 is accepted. An empty box
-                // leaves v1 at 0, which is rejected.
-                if (v1 < 1 || v1 > 9) { throw new Exception("입력 값이 이상합니다.\r\n"); }
-                byte[] sb = { 0x30, 0x41, 0x57, 0x30, 0x30, 0x30, (byte)(v1+0x30), 0, 0, 0x0D, 0x0A };
+                // leaves count at 0, which is rejected.
+                if (count < 1 || count > 9) { throw new Exception("입력 값이 이상합니다.\r\n"); }
+                byte[] sb = { 0x30, 0x41, 0x57, 0x30, 0x30, 0x30, (byte)(count+0x30), 0, 0, 0x0D, 0x0A };
                 UInt16 tsum = 0;
                 for (int i = 0; i < 7; i++)
                 {
