@@ -260,7 +260,7 @@ namespace 유가표시기
                 // is the largest value the four-digit fields of the frames can carry.
                 if (s.Text.Length > 4 || Convert.ToInt32(s.Text) > 9999)
                 {
-                    s.Text = (9999).ToString();
+                    s.Text = "9999";
                     // Keeps the caret at the end after the text is replaced.
                     s.Select(s.Text.Length, 0);
                 }
@@ -490,15 +490,15 @@ namespace 유가표시기
                     send[1, 1] = 0x43;
                     // The lux value is split into four ASCII digits in bytes 3..6, so 250 is sent
                     // as '0','2','5','0'.
-                    send[1, 3] += (byte)((min / 0x3e8) % 0xa);
-                    send[1, 4] += (byte)((min / 0x64) % 0xa);
-                    send[1, 5] += (byte)((min / 0xa) % 0xa);
-                    send[1, 6] += (byte)((min) % 0xa);
+                    send[1, 3] += (byte)((min / 1000) % 10);
+                    send[1, 4] += (byte)((min / 100) % 10);
+                    send[1, 5] += (byte)((min / 10) % 10);
+                    send[1, 6] += (byte)(min % 10);
                     send[2, 1] = 0x44;
-                    send[2, 3] += (byte)((max / 0x3e8) % 0xa);
-                    send[2, 4] += (byte)((max / 0x64) % 0xa);
-                    send[2, 5] += (byte)((max / 0xa) % 0xa);
-                    send[2, 6] += (byte)((max) % 0xa);
+                    send[2, 3] += (byte)((max / 1000) % 10);
+                    send[2, 4] += (byte)((max / 100) % 10);
+                    send[2, 5] += (byte)((max / 10) % 10);
+                    send[2, 6] += (byte)(max % 10);
                     send[3, 1] = 0x45;
                     // The list index plus one is the digit shown in the list, 1 to 9.
                     send[3, 6] += (byte)(minBrightness+1);
